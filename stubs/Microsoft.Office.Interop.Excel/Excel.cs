@@ -134,6 +134,8 @@ namespace Microsoft.Office.Interop.Excel
         {
             bool shown = app.Visible && app.books.Contains(this);
             string title = Name + (Path.GetExtension(Name).ToLowerInvariant() == ".xls" ? " [兼容模式]" : "") + " - Excel";
+            if (!shown && window == null)
+                return;
             WindowThread.Invoke(delegate
             {
                 if (shown && window == null)
