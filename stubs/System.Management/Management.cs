@@ -6,7 +6,6 @@
 // - Win32_NetworkAdapterConfiguration: one instance an adapter under class/net/, in name order,
 //   loopback left out; MacAddress in upper case, IPEnabled when its operstate is "up".
 // - Any other class: no instance.
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -71,7 +70,7 @@ namespace System.Management
     {
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection
     {
         private readonly List<ManagementObject> instances = new List<ManagementObject>();
 
@@ -112,12 +111,7 @@ namespace System.Management
             return new ManagementObjectEnumerator(instances.GetEnumerator());
         }
 
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        public class ManagementObjectEnumerator : IEnumerator
+        public class ManagementObjectEnumerator
         {
             private List<ManagementObject>.Enumerator instances;
 
@@ -128,16 +122,9 @@ namespace System.Management
 
             public ManagementBaseObject Current => instances.Current;
 
-            object IEnumerator.Current => Current;
-
             public bool MoveNext()
             {
                 return instances.MoveNext();
-            }
-
-            public void Reset()
-            {
-                throw new NotSupportedException();
             }
         }
     }
