@@ -146,7 +146,8 @@ namespace RegainElves_X.RegainElvesClass
                     }
                     catch
                     {
-
+                        excelApp.DisplayAlerts = true;                     //打开覆盖提醒
+                        throw;
                     }
                 }
 
@@ -162,7 +163,8 @@ namespace RegainElves_X.RegainElvesClass
                     }
                     catch
                     {
-
+                        excelApp.DisplayAlerts = true;                     //打开覆盖提醒
+                        throw;
                     }
                 }
             }
@@ -174,7 +176,8 @@ namespace RegainElves_X.RegainElvesClass
                 }
                 catch
                 {
-
+                    excelApp.DisplayAlerts = true;                     //打开覆盖提醒
+                    throw;
                 }
             }
             excelApp.DisplayAlerts = true;                     //打开覆盖提醒
@@ -186,8 +189,8 @@ namespace RegainElves_X.RegainElvesClass
             RegistryKey key = Registry.LocalMachine;                              //获取本机注册表信息
             RegistryKey rk = key.OpenSubKey("Software\\Microsoft\\Office");       //注册表子项
 
-            // rk is null when Office has no key under HKLM, and then this line throws.
-            string[] names = rk.GetSubKeyNames();                                       //取得Office版本
+            // rk is null when Office has no key under HKLM, which reads as no subkeys.
+            string[] names = rk == null ? new string[0] : rk.GetSubKeyNames();         //取得Office版本
 
             // Only the 11.0 subkey sets "Office2003". Any other subkey clears the field, and with
             // no subkeys the previous value remains.
@@ -204,6 +207,8 @@ namespace RegainElves_X.RegainElvesClass
                 }
             }
 
+            if (rk != null)
+                rk.Close();
             key.Close();
             key.Dispose();                                                                                      //释放资源
             return str_OfficeVer;

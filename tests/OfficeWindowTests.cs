@@ -97,6 +97,14 @@ namespace Tests
             File.Delete(Path.Combine(dir, "c.xlsx"));
             office.SaveFile("");
             Assert.True(File.Exists(Path.Combine(dir, "c.xlsx")));
+
+            // A save that fails tells the caller so, and turns the alerts back on.
+            Assert.ThrowsAny<Exception>(() => office.SaveFile(Path.Combine(dir, "none", "e.xlsx")));
+            Assert.ThrowsAny<Exception>(() => office.SaveFile(Path.Combine(dir, "none", "e.xls")));
+            Assert.True(office.excelApp.DisplayAlerts);
+            Directory.Delete(dir, true);
+            Assert.ThrowsAny<Exception>(() => office.SaveFile(""));
+            Directory.CreateDirectory(dir);
         }
 
         [Fact]

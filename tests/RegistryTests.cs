@@ -79,7 +79,7 @@ namespace Tests
             WithoutKey(Registry.LocalMachine, "Software\\Microsoft\\Office", () =>
             {
                 OperatingOffice office = new OperatingOffice();
-                Assert.Throws<NullReferenceException>(() => office.GetOfficeVersion());
+                Assert.Null(office.GetOfficeVersion());
                 Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Office\\16.0").Close();
                 Assert.Equal("", office.GetOfficeVersion());
                 Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Office\\11.0").Close();
