@@ -20,10 +20,10 @@ namespace RegainElves_X.RegainElvesClass
             // Only the first Win32_BaseBoard instance is read. The result of MoveNext is not
             // checked, so a machine with no instance fails at Current or at SerialNumber.
             System.Management.SelectQuery selectQuery = new System.Management.SelectQuery("SELECT * FROM Win32_BaseBoard");
-            System.Management.ManagementObjectSearcher mygetBorad = new System.Management.ManagementObjectSearcher(selectQuery);
-            System.Management.ManagementObjectCollection.ManagementObjectEnumerator getBoardEnmu = mygetBorad.Get().GetEnumerator();
-            getBoardEnmu.MoveNext();
-            System.Management.ManagementBaseObject getObjBoard = getBoardEnmu.Current;
+            System.Management.ManagementObjectSearcher mygetBoard = new System.Management.ManagementObjectSearcher(selectQuery);
+            System.Management.ManagementObjectCollection.ManagementObjectEnumerator getBoardEnum = mygetBoard.Get().GetEnumerator();
+            getBoardEnum.MoveNext();
+            System.Management.ManagementBaseObject getObjBoard = getBoardEnum.Current;
             //获取芯片序列号
             str_BoardID = getObjBoard.GetPropertyValue("SerialNumber").ToString();
         }
@@ -38,8 +38,8 @@ namespace RegainElves_X.RegainElvesClass
             try
             {
                 System.Management.ManagementClass myMc = new System.Management.ManagementClass("Win32_NetworkAdapterConfiguration");
-                System.Management.ManagementObjectCollection myMoc2 = myMc.GetInstances();
-                foreach (System.Management.ManagementObject managementObject in myMoc2)
+                System.Management.ManagementObjectCollection myMoc = myMc.GetInstances();
+                foreach (System.Management.ManagementObject managementObject in myMoc)
                 {
                     if ((Boolean)managementObject["IPEnabled"])
                     {
@@ -47,7 +47,7 @@ namespace RegainElves_X.RegainElvesClass
                         li_Mac.Add(str_NetWork);
                     }
                 }
-                myMoc2 = null;
+                myMoc = null;
                 myMc = null;
             }
             catch {}
@@ -76,47 +76,46 @@ namespace RegainElves_X.RegainElvesClass
         {
             // The board serial and the MAC are read on every call, so the code always reflects the
             // current hardware.
-            string str_FirstTen = string.Empty;      //机器码存储变量
-            string str_Load = string.Empty;                //加载变量 
+            string str_MixCode = string.Empty;      //机器码存储变量
             GetBoard();
             GetMacByWMI();
             int intLenBoard = str_BoardID.Length;    //BoardID长度
             int intLenMac = str_mac.Length;              //MAC地址长度
             int intMixMode;                                         //混合模式截止值
-            bool blTrueFalse;                                         //选择前10个字符混合规则
+            bool blBoardLonger;                                         //选择前10个字符混合规则
             // The shorter of the two strings sets how long the characters alternate. After that,
             // the rest of the longer string is copied alone.
             if (intLenBoard > intLenMac) //MixMode混合模式
             {
                 intMixMode = intLenMac * 2 + 1;
-                blTrueFalse = true;
+                blBoardLonger = true;
             }
             else
             {
                 intMixMode = intLenBoard * 2 + 1;
-                blTrueFalse = false;
+                blBoardLonger = false;
             }
             // This builds a code of length board + MAC, reading both strings from their ends. The
             // first character is the last board character, then the last MAC character, and so on
             // in turn. Example: board "ABC" and MAC "123456" give intMixMode 7 and "C6B5A4321", so
             // the result is "X_C6B5A4321".
             int intLenBoth = str_BoardID.Length + str_mac.Length;
-            int intIndexMoc = 0, intIndexBoard = 0;
+            int intIndexMac = 0, intIndexBoard = 0;
             // The bound is <= rather than <. Index 0 writes nothing, so one extra pass is needed
             // to fill all characters.
             for (int i = 0; i <= intLenBoth; i++)
             {
                 if (i >= intMixMode)
                 {
-                    if (blTrueFalse)
+                    if (blBoardLonger)
                     {
                         intIndexBoard++;
-                        str_FirstTen += str_BoardID[str_BoardID.Length - intIndexBoard].ToString();
+                        str_MixCode += str_BoardID[str_BoardID.Length - intIndexBoard].ToString();
                     }
                     else
                     {
-                        intIndexMoc++;
-                        str_FirstTen += str_mac[str_mac.Length - intIndexMoc].ToString();
+                        intIndexMac++;
+                        str_MixCode += str_mac[str_mac.Length - intIndexMac].ToString();
                     }
                     continue;
                 }
@@ -124,18 +123,18 @@ namespace RegainElves_X.RegainElvesClass
                 {
                     // Board characters land on odd i and MAC characters on even i, until i reaches
                     // intMixMode.
-                    if (i == 2 * intIndexMoc + 1)
+                    if (i == 2 * intIndexMac + 1)
                     {
-                        intIndexBoard = intIndexMoc + 1;
-                        str_FirstTen += str_BoardID[str_BoardID.Length - intIndexBoard].ToString();
-                        intIndexMoc++;
+                        intIndexBoard = intIndexMac + 1;
+                        str_MixCode += str_BoardID[str_BoardID.Length - intIndexBoard].ToString();
+                        intIndexMac++;
                     }
-                    if (i == 2 * intIndexMoc && i != 0)
-                        str_FirstTen += str_mac[str_mac.Length - intIndexMoc].ToString();
+                    if (i == 2 * intIndexMac && i != 0)
+                        str_MixCode += str_mac[str_mac.Length - intIndexMac].ToString();
                     continue;
                 }
             }
-            str_MachineCode = "X_" + str_FirstTen;
+            str_MachineCode = "X_" + str_MixCode;
         }
 
         //计算注册码 
