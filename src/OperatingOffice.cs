@@ -225,13 +225,13 @@ namespace RegainElves_X.RegainElvesClass
         //获取表单标题
         public string GetTitelForm(IntPtr hWnd)
         {
-            STRINGBUFFER text_1 = new STRINGBUFFER();  //定义string参数
+            STRINGBUFFER text = new STRINGBUFFER();  //定义string参数
 
             // 0x100 characters are requested, within the 0x200 buffer set by SizeConst.
-            GetWindowText(hWnd, out text_1, 0x100);
+            GetWindowText(hWnd, out text, 0x100);
 
-            if (text_1.szText.IndexOf(" - Excel") >= 0)
-                str_TitleForm = text_1.szText;
+            if (text.szText.IndexOf(" - Excel") >= 0)
+                str_TitleForm = text.szText;
             else
                 str_TitleForm = null;
 
@@ -271,9 +271,7 @@ namespace RegainElves_X.RegainElvesClass
                 }
                 IntPtr ipr_ID = FindWindow(null, str_WindowForm);          //表单自动保存句柄
                 ipr_HwndForm = FindWindow(null, str_TitleForm);            //寻找表单句柄
-                string str_1 = ipr_ID.ToString();
-                string str_2 = ipr_HwndForm.ToString();
-                if (str_2 == "0" && str_1 == "0")                                    //判断表单是否存在
+                if (ipr_HwndForm == IntPtr.Zero && ipr_ID == IntPtr.Zero)                                    //判断表单是否存在
                     break;
             }
         }
